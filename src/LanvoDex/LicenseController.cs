@@ -192,11 +192,8 @@ namespace LanvoDex
             ICryptoTransform cTransform = tripleDes.CreateDecryptor();
             var result = new StreamReader(new CryptoStream(memoryStream, cTransform, CryptoStreamMode.Read)).ReadToEnd();
 
-            //Remove trailing ? in C# (UTF8 issue where trailing chr(0) replaces last char)
-            if (result.Contains("Edition"))
-            {
-                result = result.Substring(0, result.Length - 1);
-            }
+            //Remove the trailing chr(0) chars that the zero padding leaves after the text
+            result = result.TrimEnd('\0');
 
             return result;
         }
@@ -338,7 +335,7 @@ namespace LanvoDex
                 license.State = string.Empty;
             }
 
-            XmlNodeList dbValidNodes = licenseXmlDoc.SelectNodes(XmlNames.LicenseElements.DbValid);
+            XmlNodeList dbValidNodes = licenseXmlDoc.SelectNodes("//" + XmlNames.LicenseElements.DbValid);
             if (dbValidNodes.Count != 0)
             {
                 if (dbValidNodes[0].InnerText.ToLower() == "false")
@@ -349,7 +346,7 @@ namespace LanvoDex
 
             try
             {
-                XmlNodeList generatedDateNodes = licenseXmlDoc.SelectNodes(XmlNames.LicenseElements.GeneratedDate);
+                XmlNodeList generatedDateNodes = licenseXmlDoc.SelectNodes("//" + XmlNames.LicenseElements.GeneratedDate);
                 if (generatedDateNodes.Count != 0)
                 {
                     license.GeneratedDate = DateTime.ParseExact(generatedDateNodes[0].InnerText, CoreTranslations.DateFormat, CoreTranslations.SystemCulture);
@@ -359,7 +356,7 @@ namespace LanvoDex
             {
             }
 
-            XmlNodeList additionalDataElements = licenseXmlDoc.SelectNodes(XmlNames.LicenseElements.AdditionalDataFields.AdditionalData);
+            XmlNodeList additionalDataElements = licenseXmlDoc.SelectNodes("//" + XmlNames.LicenseElements.AdditionalDataFields.AdditionalData);
             if (additionalDataElements.Count > 0)
             {
                 HandleAdditionalDataXml(license, additionalDataElements[0].ChildNodes);
@@ -433,12 +430,16 @@ namespace LanvoDex
                                 Int32.TryParse(versionComponents[2], out tempVal) &
                                 Int32.TryParse(versionComponents[3], out tempVal);
 
-                            return versionIsValidNumber;
+                            if (versionIsValidNumber)
+                            {
+                                continue;
+                            }
+                            return false;
                         }
 
-                        if (versionComponents.Length == 1)
+                        if (versionComponents.Length == 1 && versionComponents[0].Equals(string.Empty))
                         {
-                            return versionComponents[0].Equals(string.Empty);
+                            continue;
                         }
 
                         return false;
@@ -450,15 +451,15 @@ namespace LanvoDex
 
         private static bool IsXmlLicenseDataForCompatibleWithCurrentLicenseSchema(XmlDocument licenseXmlDoc)
         {
-            bool licenseDataWithoutLicenseNode = licenseXmlDoc.SelectNodes(XmlNames.LicenseElements.LicenseFields.License).Count == 1;
+            bool licenseDataWithoutLicenseNode = licenseXmlDoc.SelectNodes("//" + XmlNames.LicenseElements.LicenseFields.License).Count == 1;
             bool licenseDataWithoutRootNode = licenseXmlDoc.SelectNodes(XmlNames.LicenseElements.LicenseData).Count == 1;
-            bool licenseDataWithoutProductIdentifierNode = licenseXmlDoc.SelectNodes(XmlNames.LicenseElements.LicenseFields.ProductIdentifier).Count == 1;
-            bool licenseDataWithoutCustomerIdentifierNode = licenseXmlDoc.SelectNodes(XmlNames.LicenseElements.LicenseFields.CustomerIdentifier).Count == 1;
-            bool licenseDataWithoutNumberOfUsersNode = licenseXmlDoc.SelectNodes(XmlNames.LicenseElements.LicenseFields.NumberOfUsers).Count == 1;
-            bool licenseDataWithoutFromDateNode = licenseXmlDoc.SelectNodes(XmlNames.LicenseElements.LicenseFields.FromDate).Count == 1;
-            bool licenseDataWithoutToDateNode = licenseXmlDoc.SelectNodes(XmlNames.LicenseElements.LicenseFields.ToDate).Count == 1;
-            bool licenseDataWithoutEditionNode = licenseXmlDoc.SelectNodes(XmlNames.LicenseElements.LicenseFields.Edition).Count == 1;
-            bool licenseDataWithoutVersionNode = licenseXmlDoc.SelectNodes(XmlNames.LicenseElements.LicenseFields.Version).Count == 1;
+            bool licenseDataWithoutProductIdentifierNode = licenseXmlDoc.SelectNodes("//" + XmlNames.LicenseElements.LicenseFields.ProductIdentifier).Count == 1;
+            bool licenseDataWithoutCustomerIdentifierNode = licenseXmlDoc.SelectNodes("//" + XmlNames.LicenseElements.LicenseFields.CustomerIdentifier).Count == 1;
+            bool licenseDataWithoutNumberOfUsersNode = licenseXmlDoc.SelectNodes("//" + XmlNames.LicenseElements.LicenseFields.NumberOfUsers).Count == 1;
+            bool licenseDataWithoutFromDateNode = licenseXmlDoc.SelectNodes("//" + XmlNames.LicenseElements.LicenseFields.FromDate).Count == 1;
+            bool licenseDataWithoutToDateNode = licenseXmlDoc.SelectNodes("//" + XmlNames.LicenseElements.LicenseFields.ToDate).Count == 1;
+            bool licenseDataWithoutEditionNode = licenseXmlDoc.SelectNodes("//" + XmlNames.LicenseElements.LicenseFields.Edition).Count == 1;
+            bool licenseDataWithoutVersionNode = licenseXmlDoc.SelectNodes("//" + XmlNames.LicenseElements.LicenseFields.Version).Count == 1;
 
             if (licenseDataWithoutLicenseNode && licenseDataWithoutRootNode && licenseDataWithoutProductIdentifierNode && licenseDataWithoutCustomerIdentifierNode && licenseDataWithoutNumberOfUsersNode
                 && licenseDataWithoutFromDateNode && licenseDataWithoutToDateNode && licenseDataWithoutEditionNode && licenseDataWithoutVersionNode)
@@ -533,7 +534,7 @@ namespace LanvoDex
                     addComp.ProductIdentifier = string.Empty;
                 }
 
-                if (!license.Components.KeyExists(addComp.ProductIdentifier))
+                if (!license.Components.ContainsKey(addComp.ProductIdentifier))
                 {
                     license.Components.Add(addComp.ProductIdentifier, addComp);
                 }
@@ -542,9 +543,9 @@ namespace LanvoDex
 
         public static bool IsComponentValid(string moduleProductIdentifier, License license)
         {
-            if (license.Components.KeyExists(moduleProductIdentifier))
+            if (license.Components.ContainsKey(moduleProductIdentifier))
             {
-                return license.Components.GetByKey(moduleProductIdentifier).Status == LanvoDexStatus.Valid;
+                return license.Components[moduleProductIdentifier].Status == LanvoDexStatus.Valid;
             }
 
             return false;
