@@ -228,7 +228,7 @@ namespace LanvoDex
                 return license;
             }
 
-            if (!IsXmlLicenseDataForCompatibleWithCurrentLicenseSchema(licenseXmlDoc))
+            if (!IsXmlLicenseDataCompatibleWithCurrentLicenseSchema(licenseXmlDoc))
             {
                 license.Status = LanvoDexStatus.DataIsCorrupted;
                 license.InvalidReasonText = EvbetixTranslationDataWasCorruptNotCorrectSchema;
@@ -236,7 +236,7 @@ namespace LanvoDex
                 return license;
             }
 
-            if (!IsXmlLicenseDataForCompatibleWithGrammarAndDataTypes(licenseXmlDoc))
+            if (!IsXmlLicenseDataCompatibleWithGrammarAndDataTypes(licenseXmlDoc))
             {
                 license.Status = LanvoDexStatus.CorruptedData;
                 license.InvalidReasonText = EvbetixTranslationDataWasCorruptParseError;
@@ -382,7 +382,7 @@ namespace LanvoDex
             }
         }       
 
-        private static bool IsXmlLicenseDataForCompatibleWithGrammarAndDataTypes(XmlDocument licenseXmlDoc)
+        private static bool IsXmlLicenseDataCompatibleWithGrammarAndDataTypes(XmlDocument licenseXmlDoc)
         {
             XmlNode licenseRoot = licenseXmlDoc.SelectNodes(XmlNames.LicenseElements.LicenseData)[0];
 
@@ -449,20 +449,20 @@ namespace LanvoDex
             return true;
         }
 
-        private static bool IsXmlLicenseDataForCompatibleWithCurrentLicenseSchema(XmlDocument licenseXmlDoc)
+        private static bool IsXmlLicenseDataCompatibleWithCurrentLicenseSchema(XmlDocument licenseXmlDoc)
         {
-            bool licenseDataWithoutLicenseNode = licenseXmlDoc.SelectNodes("//" + XmlNames.LicenseElements.LicenseFields.License).Count == 1;
-            bool licenseDataWithoutRootNode = licenseXmlDoc.SelectNodes(XmlNames.LicenseElements.LicenseData).Count == 1;
-            bool licenseDataWithoutProductIdentifierNode = licenseXmlDoc.SelectNodes("//" + XmlNames.LicenseElements.LicenseFields.ProductIdentifier).Count == 1;
-            bool licenseDataWithoutCustomerIdentifierNode = licenseXmlDoc.SelectNodes("//" + XmlNames.LicenseElements.LicenseFields.CustomerIdentifier).Count == 1;
-            bool licenseDataWithoutNumberOfUsersNode = licenseXmlDoc.SelectNodes("//" + XmlNames.LicenseElements.LicenseFields.NumberOfUsers).Count == 1;
-            bool licenseDataWithoutFromDateNode = licenseXmlDoc.SelectNodes("//" + XmlNames.LicenseElements.LicenseFields.FromDate).Count == 1;
-            bool licenseDataWithoutToDateNode = licenseXmlDoc.SelectNodes("//" + XmlNames.LicenseElements.LicenseFields.ToDate).Count == 1;
-            bool licenseDataWithoutEditionNode = licenseXmlDoc.SelectNodes("//" + XmlNames.LicenseElements.LicenseFields.Edition).Count == 1;
-            bool licenseDataWithoutVersionNode = licenseXmlDoc.SelectNodes("//" + XmlNames.LicenseElements.LicenseFields.Version).Count == 1;
+            bool licenseDataWithLicenseNode = licenseXmlDoc.SelectNodes("//" + XmlNames.LicenseElements.LicenseFields.License).Count == 1;
+            bool licenseDataWithRootNode = licenseXmlDoc.SelectNodes(XmlNames.LicenseElements.LicenseData).Count == 1;
+            bool licenseDataWithProductIdentifierNode = licenseXmlDoc.SelectNodes("//" + XmlNames.LicenseElements.LicenseFields.ProductIdentifier).Count == 1;
+            bool licenseDataWithCustomerIdentifierNode = licenseXmlDoc.SelectNodes("//" + XmlNames.LicenseElements.LicenseFields.CustomerIdentifier).Count == 1;
+            bool licenseDataWithNumberOfUsersNode = licenseXmlDoc.SelectNodes("//" + XmlNames.LicenseElements.LicenseFields.NumberOfUsers).Count == 1;
+            bool licenseDataWithFromDateNode = licenseXmlDoc.SelectNodes("//" + XmlNames.LicenseElements.LicenseFields.FromDate).Count == 1;
+            bool licenseDataWithToDateNode = licenseXmlDoc.SelectNodes("//" + XmlNames.LicenseElements.LicenseFields.ToDate).Count == 1;
+            bool licenseDataWithEditionNode = licenseXmlDoc.SelectNodes("//" + XmlNames.LicenseElements.LicenseFields.Edition).Count == 1;
+            bool licenseDataWithVersionNode = licenseXmlDoc.SelectNodes("//" + XmlNames.LicenseElements.LicenseFields.Version).Count == 1;
 
-            if (licenseDataWithoutLicenseNode && licenseDataWithoutRootNode && licenseDataWithoutProductIdentifierNode && licenseDataWithoutCustomerIdentifierNode && licenseDataWithoutNumberOfUsersNode
-                && licenseDataWithoutFromDateNode && licenseDataWithoutToDateNode && licenseDataWithoutEditionNode && licenseDataWithoutVersionNode)
+            if (licenseDataWithLicenseNode && licenseDataWithRootNode && licenseDataWithProductIdentifierNode && licenseDataWithCustomerIdentifierNode && licenseDataWithNumberOfUsersNode
+                && licenseDataWithFromDateNode && licenseDataWithToDateNode && licenseDataWithEditionNode && licenseDataWithVersionNode)
             {
                 return true;
             }
