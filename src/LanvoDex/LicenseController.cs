@@ -321,7 +321,7 @@ namespace LanvoDex
                         break;
 
                     case XmlNames.LicenseElements.LicenseFields.MaintenanceWarning:
-                        license.MaintenanceWarning = rootNode.ChildNodes[i].InnerText == "T" ? true : false;
+                        license.MaintenanceWarning = rootNode.ChildNodes[i].InnerText == "T";
                         break;
 
                     case XmlNames.LicenseElements.LicenseFields.ComponentFields.AdditionalComponents:
@@ -393,27 +393,21 @@ namespace LanvoDex
                 switch (childNode.Name)
                 {
                     case XmlNames.LicenseElements.LicenseFields.NumberOfUsers:
-                        Int32 numberOfUsers;
-
-                        if (Int32.TryParse(currentChildNode, out numberOfUsers))
+                        if (Int32.TryParse(currentChildNode, out _))
                         {
                             continue;
                         }
                         return false;
 
                     case XmlNames.LicenseElements.LicenseFields.FromDate:
-                        DateTime fromDate;
-
-                        if (DateTime.TryParseExact(currentChildNode, CoreTranslations.DateFormat, CoreTranslations.SystemCulture, DateTimeStyles.None, out fromDate))
+                        if (DateTime.TryParseExact(currentChildNode, CoreTranslations.DateFormat, CoreTranslations.SystemCulture, DateTimeStyles.None, out _))
                         {
                             continue;
                         }
                         return false;
 
                     case XmlNames.LicenseElements.LicenseFields.ToDate:
-                        DateTime toDate;
-
-                        if (DateTime.TryParseExact(currentChildNode, CoreTranslations.DateFormat, CoreTranslations.SystemCulture, DateTimeStyles.None, out toDate))
+                        if (DateTime.TryParseExact(currentChildNode, CoreTranslations.DateFormat, CoreTranslations.SystemCulture, DateTimeStyles.None, out _))
                         {
                             continue;
                         }
@@ -423,12 +417,11 @@ namespace LanvoDex
                         string[] versionComponents = currentChildNode.Split(new char[] { '.' });
                         if (versionComponents.Length == 4)
                         {
-                            int tempVal;
                             bool versionIsValidNumber =
-                                Int32.TryParse(versionComponents[0], out tempVal) &
-                                Int32.TryParse(versionComponents[1], out tempVal) &
-                                Int32.TryParse(versionComponents[2], out tempVal) &
-                                Int32.TryParse(versionComponents[3], out tempVal);
+                                Int32.TryParse(versionComponents[0], out _) &
+                                Int32.TryParse(versionComponents[1], out _) &
+                                Int32.TryParse(versionComponents[2], out _) &
+                                Int32.TryParse(versionComponents[3], out _);
 
                             if (versionIsValidNumber)
                             {
